@@ -121,17 +121,11 @@ namespace DreamScapes {
 
         /// <summary>
         /// Kill ends the process at once, so Application.Run never returns and the Dispose in Main
-        /// is not reached. That is why the screens are hidden and disposed here first.
+        /// is not reached. That is why Dispose hides and disposes the screens here first.
         /// </summary>
         private void exitItem_Click(object sender, EventArgs e) {
 
-            this.Stop();
-            
-            foreach (DreamScape d in this.dreamScapes) {
-
-                d.Hide();
-                d.Dispose();
-            }
+            this.Dispose();
 
 			Process.GetCurrentProcess().Kill();
         }
