@@ -131,8 +131,8 @@ namespace DreamScapes {
 
             // A Thread cannot be restarted once ended, so an aborted or stopped monitor is
             // replaced with a new one.
-            if (this.monitorThread.ThreadState == System.Threading.ThreadState.Aborted ||
-                this.monitorThread.ThreadState == System.Threading.ThreadState.Stopped) {
+            if ((this.monitorThread.ThreadState & System.Threading.ThreadState.Aborted) != 0 ||
+                (this.monitorThread.ThreadState & System.Threading.ThreadState.Stopped) != 0) {
 
                 this.monitorThread = new Thread(this.Monitor);
             }
