@@ -124,10 +124,11 @@ namespace DreamScapes {
 
             
 
-            // Output is scaled to this screen's bounds before the graph runs.
+            // Output is scaled to this screen's bounds before the graph runs. Until a file is
+            // rendered the renderer holds no graph, and there is nothing to run.
             this.vmr.ResizeVideo(this.dreamScreen.Bounds);
             
-            this.vmr.CurrentGraph.Run();
+            this.vmr.CurrentGraph?.Run();
 
             // A Thread cannot be restarted once ended, so an aborted or stopped monitor is
             // replaced with a new one.
@@ -143,9 +144,9 @@ namespace DreamScapes {
 
         public void Hide() {
             
-            // After stopping, the icon window is invalidated with erase and painted at once,
-            // clearing the last frame.
-            this.vmr.CurrentGraph.Stop();
+            // After stopping any graph the renderer holds, the icon window is invalidated with
+            // erase and painted at once, clearing the last frame.
+            this.vmr.CurrentGraph?.Stop();
             this.monitorThread.Abort();
             DesktopWindow.InvalidateRect(this._handle, IntPtr.Zero, true);
             DesktopWindow.UpdateWindow(this._handle);
@@ -153,7 +154,7 @@ namespace DreamScapes {
 		
 		public void Dispose() {
 
-            this.vmr.CurrentGraph.Stop();
+            this.vmr.CurrentGraph?.Stop();
             this.vmr.CurrentGraph = null;
 			DesktopWindow.InvalidateRect(this._handle, IntPtr.Zero, true);
             DesktopWindow.UpdateWindow(this._handle);

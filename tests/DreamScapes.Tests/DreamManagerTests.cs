@@ -101,8 +101,19 @@ namespace DreamScapes.Tests {
         }
 
         [Fact]
+        public void StopAndPlayBeforeAnyFileClearTheIconWindowAndRunNothing() {
+            string output = this.Output(() => {
+                this.Item(0, "Stop").PerformClick();
+                this.Item(0, "Play").PerformClick();
+            });
+
+            Assert.Contains("user32.UpdateWindow", output);
+            Assert.DoesNotContain("GraphBuilder.Run", output);
+        }
+
+        [Fact]
         public void DisposeStopsAndDisposesEveryScreenLoadedOrNot() {
-            new DreamManager().Dispose();
+            Assert.Contains("GraphBuilder.Dispose", this.Output(() => new DreamManager().Dispose()));
             this.Choose(0, this.NewFile("clip.mp4", false));
             GraphBuilder graph = this.Graph(0);
 
