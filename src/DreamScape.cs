@@ -104,10 +104,11 @@ namespace DreamScapes {
                 this.graphBuilder.Stop();
 				
 
-                // Only a Running thread is aborted here. Show replaces the thread only once it is
-                // Aborted or Stopped.
-                if (this.monitorThread != null && this.monitorThread.ThreadState == System.Threading.ThreadState.Running) {
+                // A live thread, sleeping or not, is aborted and waited for here, so it never uses
+                // the disposed graph and Show replaces it once it is Aborted or Stopped.
+                if (this.monitorThread != null && this.monitorThread.IsAlive) {
                     this.monitorThread.Abort();
+                    this.monitorThread.Join();
                 }
                 
                 this.graphBuilder.Dispose();
