@@ -34,7 +34,7 @@ namespace DreamScapes {
         [DllImport("user32.dll")]
         internal static extern int InvalidateRect(IntPtr hWnd, IntPtr hRgn, bool bErase);
 
-        private __DesktopWindow wnd;
+        private OwnerWindow wnd;
 
         public DesktopWindow() {
 
@@ -52,7 +52,7 @@ namespace DreamScapes {
                 throw new NotSupportedException();
             }
 
-            this.wnd = new __DesktopWindow(ptrDesktop);
+            this.wnd = new OwnerWindow(ptrDesktop);
             this.FormBorderStyle = FormBorderStyle.None;
             
             // Takes its bounds from the last entry in Screen.AllScreens, not from a chosen screen.
@@ -75,11 +75,11 @@ namespace DreamScapes {
         /// <summary>
         /// Wraps a raw handle so it can be passed where WinForms expects an IWin32Window owner.
         /// </summary>
-        internal class __DesktopWindow : System.Windows.Forms.IWin32Window {
+        internal class OwnerWindow : System.Windows.Forms.IWin32Window {
 
             private IntPtr handle;
 
-            public __DesktopWindow(IntPtr handle) {
+            public OwnerWindow(IntPtr handle) {
                 this.handle = handle;
             }
 
